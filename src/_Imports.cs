@@ -12,29 +12,3 @@ global using Radzen.Blazor;
 global using MelnoLia.AMS.Interfaces;
 global using MelnoLia.AMS.Services;
 
-using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Web;
-using Microsoft.AspNetCore.Components.Forms;
-using Microsoft.AspNetCore.Authorization;
-using Microsoft.Extensions.Http;
-using System.Net.Http.Json;
-using Radzen;
-using Radzen.Blazor;
-using MelnoLia.AMS.Interfaces;
-using MelnoLia.AMS.Services;
-namespace MelnoLia.Marketplace.Trader
-{
-    /// <summary>
-    /// Holds the namespace imports for the Razor components; the global usings above apply to every
-    /// file in this project.
-    /// </summary>
-    public class _Imports
-    {
-        /// <summary>
-        /// Empty method with no effect.
-        /// </summary>
-        protected void Execute()
-        {
-        }
-    }
-}

@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging;
 using Radzen;
 using Radzen.Blazor;
 using MelnoLia.AMS.Services;
-using MelnoLia.Marketplace.Trader.Services;
 
 namespace MelnoLia.Marketplace.Trader.Widgets;
 

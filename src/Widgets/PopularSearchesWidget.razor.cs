@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using Radzen;
 using Radzen.Blazor;
 using MelnoLia.AMS.Services;
-using MelnoLia.Marketplace.Trader.Services;
 using System.Net.Http.Json;
 
 namespace MelnoLia.Marketplace.Trader.Widgets;

@@ -1,0 +1,55 @@
+using Bunit;
+using Bunit.Rendering;
+using MarketplaceServers;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Radzen;
+using Radzen.Blazor;
+
+namespace MelnoLia.Marketplace.Trader.Tests;
+
+/// <summary>
+/// Renders the module's pages with the services the host registers, their named clients pointed at
+/// the stand-in servers hosted in memory (a fresh seeded state for each test).
+/// </summary>
+public abstract class MarketplaceTest : BunitContext
+{
+    protected const string Tenant = "current-tenant-id";
+
+    protected readonly WebApplicationFactory<Program> Servers = new();
+
+    protected MarketplaceTest()
+    {
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        Services.AddRadzenComponents();
+        foreach (var name in new[] { "CommerceServer", "AuthServer" })
+        {
+            Services.AddHttpClient(name, client => client.BaseAddress = Servers.Server.BaseAddress)
+                .ConfigurePrimaryHttpMessageHandler(() => Servers.Server.CreateHandler());
+        }
+        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().Build());
+    }
+
+    protected Store Store => Servers.Services.GetRequiredService<Store>();
+
+    protected IEnumerable<NotificationMessage> Notices => Services.GetRequiredService<NotificationService>().Messages;
+
+    /// <summary>
+    /// Renders the page beside Radzen's dialog host, as the host's layout does.
+    /// </summary>
+    protected IRenderedComponent<ContainerFragment> RenderWithDialogs<TPage>() where TPage : IComponent => Render(builder =>
+    {
+        builder.OpenComponent<RadzenDialog>(0);
+        builder.CloseComponent();
+        builder.OpenComponent<TPage>(1);
+        builder.CloseComponent();
+    });
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        if (disposing) Servers.Dispose();
+    }
+}
