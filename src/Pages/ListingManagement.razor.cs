@@ -11,8 +11,8 @@ namespace MelnoLia.Marketplace.Trader.Pages;
 public partial class ListingManagement : ComponentBase
 {
     private List<ListingDto> listings = new();
-    private List<UnpublishedProductDto> unpublishedProducts = new();
-    private IList<UnpublishedProductDto> selectedProducts = new List<UnpublishedProductDto>();
+    private List<PublishProductsDialog.UnpublishedProductDto> unpublishedProducts = new();
+    private IList<PublishProductsDialog.UnpublishedProductDto> selectedProducts = new List<PublishProductsDialog.UnpublishedProductDto>();
     private RadzenDataGrid<ListingDto>? grid;
     private bool isLoading = true;
     private bool isPublishing;
@@ -78,10 +78,10 @@ public partial class ListingManagement : ComponentBase
         {
             // Load unpublished products
             var httpClient = HttpClientFactory.CreateClient("CommerceServer");
-            var products = await httpClient.GetFromJsonAsync<List<UnpublishedProductDto>>(
+            var products = await httpClient.GetFromJsonAsync<List<PublishProductsDialog.UnpublishedProductDto>>(
                 "/api/marketplace/products/unpublished");
 
-            unpublishedProducts = products ?? new List<UnpublishedProductDto>();
+            unpublishedProducts = products ?? new List<PublishProductsDialog.UnpublishedProductDto>();
 
             // An empty or null response ends here with an info notice, so the dialog is never
             // opened with nothing to pick.
@@ -100,7 +100,7 @@ public partial class ListingManagement : ComponentBase
             // A new list is handed to the dialog on each open, so ticks from an earlier open are
             // not carried over. Only the dialog's returned result drives publishing, not this
             // field.
-            selectedProducts = new List<UnpublishedProductDto>();
+            selectedProducts = new List<PublishProductsDialog.UnpublishedProductDto>();
             var result = await DialogService.OpenAsync<PublishProductsDialog>(
                 "Publish Products to Marketplace",
                 new Dictionary<string, object>
@@ -115,10 +115,10 @@ public partial class ListingManagement : ComponentBase
                     CloseDialogOnOverlayClick = true
                 });
 
-            // Any value other than a non-empty IList<UnpublishedProductDto> counts as cancelled
+            // Any value other than a non-empty IList of the dialog's UnpublishedProductDto counts as cancelled
             // and publishes nothing. This covers a null result from overlay click or close, an
             // empty selection, and a different result type.
-            if (result is IList<UnpublishedProductDto> selected && selected.Any())
+            if (result is IList<PublishProductsDialog.UnpublishedProductDto> selected && selected.Any())
             {
                 await PublishSelectedProducts(selected.Select(p => p.Id).ToList());
             }
@@ -138,9 +138,9 @@ public partial class ListingManagement : ComponentBase
 
     private async Task PublishSelectedProducts(List<Guid> productIds)
     {
-        // This flag is set and cleared only here, and no StateHasChanged is called for it. A
-        // render happens only where the Blazor event handler or LoadListings triggers one.
+        // The render disables the Publish Products button while the request is in flight.
         isPublishing = true;
+        StateHasChanged();
 
         try
         {

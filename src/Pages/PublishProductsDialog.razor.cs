@@ -41,9 +41,11 @@ public class PublishProductsDialog : ComponentBase
             content.AddComponentParameter(12, "SelectionMode", DataGridSelectionMode.Multiple);
             content.AddComponentParameter(13, "Style", "height: 300px;");
             content.AddComponentParameter(14, "Value", SelectedProducts);
+            // Row clicks do not select, so the checkboxes alone drive the selection; a row click
+            // would otherwise undo the tick that reached it.
+            content.AddComponentParameter(93, "AllowRowSelectOnRowClick", false);
             // This keeps the component's copy in step with selections made through the grid
-            // itself, such as clicking a row. A parent re-render that passes SelectedProducts
-            // replaces this value.
+            // itself. A parent re-render that passes SelectedProducts replaces this value.
             content.AddComponentParameter(15, "ValueChanged", EventCallback.Factory.Create<IList<UnpublishedProductDto>>(this, value =>
             {
                 SelectedProducts = value;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Bunit;
 using Bunit.Rendering;
 using MarketplaceServers;
@@ -22,7 +23,12 @@ public abstract class MarketplaceTest : BunitContext
 
     protected MarketplaceTest()
     {
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+        CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-GB");
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // The browser measures each chart; here every chart gets a fixed size.
+        JSInterop.Setup<Radzen.Blazor.Rendering.Rect>("Radzen.createChart", _ => true)
+            .SetResult(new Radzen.Blazor.Rendering.Rect { Width = 800, Height = 400 });
         Services.AddRadzenComponents();
         foreach (var name in new[] { "CommerceServer", "AuthServer" })
         {

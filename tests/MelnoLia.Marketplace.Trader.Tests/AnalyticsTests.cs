@@ -1,0 +1,26 @@
+using MelnoLia.Marketplace.Trader.Pages;
+using Radzen.Blazor;
+
+namespace MelnoLia.Marketplace.Trader.Tests;
+
+public class AnalyticsTests : MarketplaceTest
+{
+    private static List<MarketplaceAnalytics.DailyMetricDto> DailyRows(IRenderedComponent<MarketplaceAnalytics> page) =>
+        page.FindComponent<RadzenLineSeries<MarketplaceAnalytics.DailyMetricDto>>().Instance.Data.ToList();
+
+    [Fact]
+    public void AShorterPeriodGivesFewerDaysAndSmallerTotals()
+    {
+        var page = Render<MarketplaceAnalytics>();
+        page.WaitForAssertion(() => Assert.NotEmpty(DailyRows(page)));
+        var month = DailyRows(page);
+
+        page.FindAll(".rz-dropdown-item").First(i => i.TextContent == "Last 7 Days").Click();
+        page.WaitForAssertion(() => Assert.True(DailyRows(page).Count < month.Count));
+
+        var week = DailyRows(page);
+        Assert.Equal(week.OrderBy(d => d.Date).Select(d => d.Date), week.Select(d => d.Date));
+        Assert.True(week.Sum(d => d.Views) < month.Sum(d => d.Views));
+        Assert.True(week.Sum(d => d.Revenue) < month.Sum(d => d.Revenue));
+    }
+}

@@ -1,0 +1,26 @@
+using System.Net.Http.Json;
+using MelnoLia.Marketplace.Trader.Pages;
+
+namespace MelnoLia.Marketplace.Trader.Tests;
+
+public class DashboardTests : MarketplaceTest
+{
+    [Fact]
+    public async Task ShowsTheSeedFiguresAndRefreshReloadsAfterAChange()
+    {
+        var page = Render<MarketplaceDashboard>();
+        page.WaitForAssertion(() => Assert.Contains("Total Views", page.Markup));
+
+        var metrics = page.FindAll(".metric-content").Select(m => m.TextContent.Trim()).ToList();
+        Assert.Equal(new[] { "Total Views1,476", "Total Clicks278", "Sales from Marketplace52", "Revenue£460.07" }, metrics);
+        var rows = page.FindAll(".metric-row").Select(r => r.TextContent.Trim()).ToList();
+        Assert.Equal(new[] { "Total Listings:6", "Active (Published):3", "Syncing:1", "Failed:1",
+            "Click-Through Rate:18.83%", "Conversion Rate:18.71%", "Avg Revenue/Sale:£8.85" }, rows);
+        Assert.Equal("Milk Chocolate Truffles", page.Find(".rz-data-row td span").TextContent);
+
+        await Servers.CreateClient().PostAsync("/api/marketplace/listings/22222222-0000-0000-0000-000000000001/unpublish", null);
+        page.Find("button[title=Refresh]").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Active (Published):2", page.FindAll(".metric-row").Select(r => r.TextContent.Trim())));
+    }
+}
