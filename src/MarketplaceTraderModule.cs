@@ -152,6 +152,32 @@ public class MarketplaceTraderModule : IAppModule
             ModuleName = "Marketplace"
         });
 
+        EndPoints.Add(new ModuleEndPoint
+        {
+            Text = "Advanced Analytics",
+            Path = "/marketplace/trader/analytics/advanced",
+            Icon = "query_stats",
+            Type = EndPointType.Page,
+            Anonymous = false,
+            Roles = "Admin,MarketplaceAdmin",
+            Order = 800,
+            VisibleInMenu = true,
+            ModuleName = "Marketplace"
+        });
+
+        EndPoints.Add(new ModuleEndPoint
+        {
+            Text = "Bulk Operations",
+            Path = "/marketplace/trader/bulk-operations",
+            Icon = "checklist",
+            Type = EndPointType.Page,
+            Anonymous = false,
+            Roles = "Admin,MarketplaceAdmin",
+            Order = 900,
+            VisibleInMenu = true,
+            ModuleName = "Marketplace"
+        });
+
 
         Widgets.Add(new ModuleWidget
         {
@@ -159,6 +185,14 @@ public class MarketplaceTraderModule : IAppModule
             ComponentType = typeof(MarketplaceOverviewWidget),
             DefaultWidth = 6,
             Icon = "storefront"
+        });
+
+        Widgets.Add(new ModuleWidget
+        {
+            Title = "Popular Searches",
+            ComponentType = typeof(PopularSearchesWidget),
+            DefaultWidth = 6,
+            Icon = "trending_up"
         });
 
         // No real asynchronous work happens here; this only satisfies the async signature.

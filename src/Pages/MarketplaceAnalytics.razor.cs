@@ -22,6 +22,18 @@ public partial class MarketplaceAnalytics : ComponentBase
 
     private AnalyticsDataDto? analyticsData;
 
+    /// <summary>
+    /// Sent by the listings page's analytics button; narrows the figures to that product's listing.
+    /// </summary>
+    [SupplyParameterFromQuery(Name = "productId")]
+    public Guid? ProductId { get; set; }
+
+    /// <summary>
+    /// Sent by the dashboard's top-listing button; narrows the figures to that listing.
+    /// </summary>
+    [SupplyParameterFromQuery(Name = "listingId")]
+    public Guid? ListingId { get; set; }
+
     protected override async Task OnInitializedAsync()
     {
         await LoadAnalytics();
@@ -40,10 +52,11 @@ public partial class MarketplaceAnalytics : ComponentBase
             // The period labels contain spaces, so they are escaped before going into the query
             // string.
             var periodParam = Uri.EscapeDataString(selectedPeriod);
+            var filterParam = ProductId != null ? $"&productId={ProductId}" : ListingId != null ? $"&listingId={ListingId}" : "";
             // On failure analyticsData keeps its previous value, so the charts from the last
             // successful load stay on screen after the error notification.
             analyticsData = await httpClient.GetFromJsonAsync<AnalyticsDataDto>(
-                $"/api/marketplace/analytics?period={periodParam}");
+                $"/api/marketplace/analytics?period={periodParam}{filterParam}");
         }
         catch (Exception ex)
         {

@@ -217,7 +217,7 @@ public class MarketplaceDashboard : ComponentBase
             {
                 buttons.AddContent(0, QuickAction("Manage Listings", "list_alt", ButtonStyle.Primary, "/marketplace/trader/listings"));
                 buttons.AddContent(1, QuickAction("View Analytics", "analytics", ButtonStyle.Light, "/marketplace/trader/analytics"));
-                buttons.AddContent(2, QuickAction("Keyword Research", "search", ButtonStyle.Light, "/marketplace/trader/keywords"));
+                buttons.AddContent(2, QuickAction("Keyword Research", "search", ButtonStyle.Light, "/marketplace/advertising/keywords/research"));
                 buttons.AddContent(3, QuickAction("Ad Campaigns", "campaign", ButtonStyle.Light, "/marketplace/trader/campaigns"));
             }));
             actions.CloseComponent();

@@ -4,18 +4,21 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Radzen;
 using Radzen.Blazor;
+using MelnoLia.Marketplace.Trader.Pages;
 using MelnoLia.AMS.Services;
 
 namespace MelnoLia.Marketplace.Trader.Widgets;
 
 /// <summary>
-/// Seller home-page card with four headline figures and a button that opens the seller dashboard.
+/// Seller home-page card with the dashboard's four headline figures and a button that opens the
+/// seller dashboard.
 /// The markup is built by hand in BuildRenderTree rather than from a .razor template.
 /// </summary>
 public class MarketplaceOverviewWidget : ComponentBase
 {
     [Inject] private NavigationManager Navigation { get; set; } = default!;
     [Inject] private ILogger<MarketplaceOverviewWidget> Logger { get; set; } = default!;
+    [Inject] private IHttpClientFactory HttpClientFactory { get; set; } = default!;
 
     private bool isLoading = true;
     
@@ -156,10 +159,17 @@ public class MarketplaceOverviewWidget : ComponentBase
         
         try
         {
-            totalViews = 1245;
-            totalClicks = 187;
-            totalSales = 23;
-            totalRevenue = 456.89m;
+            var httpClient = HttpClientFactory.CreateClient("CommerceServer");
+            var data = await httpClient.GetFromJsonAsync<MarketplaceDashboard.MarketplaceDashboardDto>(
+                "/api/marketplace/dashboard");
+
+            if (data != null)
+            {
+                totalViews = data.TotalViews;
+                totalClicks = data.TotalClicks;
+                totalSales = data.TotalSales;
+                totalRevenue = data.TotalRevenue;
+            }
         }
         catch (Exception ex)
         {
@@ -169,9 +179,5 @@ public class MarketplaceOverviewWidget : ComponentBase
         {
             isLoading = false;
         }
-
-        // Nothing above awaits real work, so this method completes synchronously. The first render
-        // after initialisation therefore already shows the metrics.
-        await Task.CompletedTask;
     }
 }

@@ -150,6 +150,16 @@ public class PopularSearchesWidget : ComponentBase
                         }
                     }));
                     content.CloseComponent();
+
+                    // Shown under the fallback list, so the reader knows these are not live figures.
+                    if (_errorMessage != null)
+                    {
+                        content.OpenComponent<RadzenText>(50);
+                        content.AddComponentParameter(51, "TextStyle", TextStyle.Caption);
+                        content.AddComponentParameter(52, "class", "text-muted");
+                        content.AddAttribute(53, "ChildContent", (RenderFragment)(text => text.AddContent(54, _errorMessage)));
+                        content.CloseComponent();
+                    }
                     return;
                 }
 
@@ -223,9 +233,8 @@ public class PopularSearchesWidget : ComponentBase
             }
             else
             {
-                // A non-success status does not set _errorMessage, unlike the exception paths
-                // below.
                 Logger.LogWarning("Search server returned {StatusCode}", response.StatusCode);
+                _errorMessage = "Search analytics temporarily unavailable";
                 // Use fallback data
                 LoadFallbackData();
             }

@@ -25,7 +25,7 @@ object ListingRow(Listing listing)
 
 object Performance(IGrouping<Guid, Activity> rows) => new
 {
-    ListingId = rows.Key, store.ProductOf(store.Listings.First(l => l.Id == rows.Key)).Name,
+    ListingId = rows.Key, ProductName = store.ProductOf(store.Listings.First(l => l.Id == rows.Key)).Name,
     Views = rows.Sum(a => a.Views), Clicks = rows.Sum(a => a.Clicks), Sales = rows.Sum(a => a.Sales), Revenue = rows.Sum(a => a.Revenue)
 };
 

@@ -1,5 +1,6 @@
 using System.Net.Http.Json;
 using MelnoLia.Marketplace.Trader.Pages;
+using MelnoLia.Marketplace.Trader.Widgets;
 
 namespace MelnoLia.Marketplace.Trader.Tests;
 
@@ -22,5 +23,26 @@ public class DashboardTests : MarketplaceTest
         page.Find("button[title=Refresh]").Click();
 
         page.WaitForAssertion(() => Assert.Contains("Active (Published):2", page.FindAll(".metric-row").Select(r => r.TextContent.Trim())));
+    }
+
+    [Fact]
+    public void QuickActionsLandOnTheModulesPages()
+    {
+        var page = Render<MarketplaceDashboard>();
+        page.WaitForAssertion(() => Assert.Contains("Quick Actions", page.Markup));
+
+        page.FindAll("button").First(b => b.TextContent.Contains("Keyword Research")).Click();
+        Assert.Equal("/marketplace/advertising/keywords/research", NavigatedPage());
+        page.FindAll("button").First(b => b.TextContent.Contains("Ad Campaigns")).Click();
+        Assert.Equal("/marketplace/trader/campaigns", NavigatedPage());
+    }
+
+    [Fact]
+    public void TheOverviewWidgetShowsTheDashboardsFigures()
+    {
+        var widget = Render<MarketplaceOverviewWidget>();
+
+        widget.WaitForAssertion(() => Assert.Equal(new[] { "Views1,476", "Clicks278", "Sales52", "Revenue£460" },
+            widget.FindAll(".widget-metric").Select(m => m.TextContent)));
     }
 }

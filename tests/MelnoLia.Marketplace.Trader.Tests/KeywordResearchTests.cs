@@ -7,6 +7,7 @@ public class KeywordResearchTests : MarketplaceTest
     private IRenderedComponent<KeywordResearch> Research(string seed)
     {
         var page = Render<KeywordResearch>();
+        page.WaitForAssertion(() => Assert.Contains("Trending Keywords", page.Markup));
         page.Find("input.rz-textbox").Change(seed);
         page.FindAll("button").First(b => b.TextContent.Contains("Research")).Click();
         return page;
@@ -26,6 +27,31 @@ public class KeywordResearchTests : MarketplaceTest
         Assert.Contains("71/100", rows["white chocolate"]);
         Assert.Contains("57/100", rows["chocolate truffles"]);
         Assert.Contains("Consider targeting 1 low-competition keywords for better ROI", page.Markup);
+    }
+
+    [Fact]
+    public void TrendingKeywordsShowWithTheirChange()
+    {
+        var page = Render<KeywordResearch>();
+
+        page.WaitForAssertion(() => Assert.Contains("Trending Keywords", page.Markup));
+        var trends = page.FindAll(".trending-keyword").Select(t => t.TextContent).ToList();
+        Assert.Equal("fondue set +67%", trends[0]);
+        Assert.Equal("praline -8%", trends[^1]);
+    }
+
+    [Fact]
+    public void AddToCampaignOpensTheCampaignFormFilledWithTheKeywordAndBid()
+    {
+        var page = Research("cocoa");
+        page.WaitForAssertion(() => Assert.Contains("cocoa mug", page.Markup));
+
+        page.FindAll(".rz-data-row").First(r => r.TextContent.Contains("cocoa mug")).QuerySelector("button")!.Click();
+
+        Assert.Equal("/marketplace/trader/campaigns/create", NavigatedPage());
+        var form = Render<Campaigns>();
+        Assert.Equal("cocoa mug", form.Find("input.rz-textbox").GetAttribute("value"));
+        Assert.Equal("0.60", form.Find(".rz-numeric input").GetAttribute("value"));
     }
 
     [Fact]

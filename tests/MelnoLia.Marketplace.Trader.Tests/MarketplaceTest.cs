@@ -53,6 +53,17 @@ public abstract class MarketplaceTest : BunitContext
         builder.CloseComponent();
     });
 
+    /// <summary>
+    /// The path of the page the last navigation went to, checked against the module's page routes.
+    /// </summary>
+    protected string NavigatedPage()
+    {
+        var path = new Uri(Services.GetRequiredService<NavigationManager>().Uri).AbsolutePath;
+        Assert.Contains(path, typeof(MarketplaceTraderModule).Assembly.GetTypes()
+            .SelectMany(t => t.GetCustomAttributes(typeof(RouteAttribute), false).Cast<RouteAttribute>()).Select(r => r.Template));
+        return path;
+    }
+
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);

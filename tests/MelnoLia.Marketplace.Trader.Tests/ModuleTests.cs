@@ -7,7 +7,7 @@ namespace MelnoLia.Marketplace.Trader.Tests;
 public class ModuleTests
 {
     [Fact]
-    public async Task InitializeRegistersTheMenuPagesAndWidgets()
+    public async Task InitializeRegistersTheMenuPagesAndBothWidgets()
     {
         var registry = new ModuleRegistry(NullLoggerFactory.Instance);
         await registry.AddAsync(new MarketplaceTraderModule());
@@ -23,7 +23,9 @@ public class ModuleTests
             "/marketplace/trader/billing Admin,MarketplaceAdmin",
             "/marketplace/trader/competitors Admin,MarketplaceAdmin",
             "/marketplace/advertising/keywords/research Admin,MarketplaceAdmin",
+            "/marketplace/trader/analytics/advanced Admin,MarketplaceAdmin",
+            "/marketplace/trader/bulk-operations Admin,MarketplaceAdmin",
         }, module.EndPoints.Where(e => e.VisibleInMenu).OrderBy(e => e.Order).Select(e => $"{e.Path} {e.Roles}"));
-        Assert.Equal(new[] { typeof(MarketplaceOverviewWidget) }, module.Widgets.Select(w => w.ComponentType));
+        Assert.Equal(new[] { typeof(MarketplaceOverviewWidget), typeof(PopularSearchesWidget) }, module.Widgets.Select(w => w.ComponentType));
     }
 }

@@ -6,11 +6,13 @@ namespace MelnoLia.Marketplace.Trader.Tests;
 
 public class PopularSearchesTests : MarketplaceTest
 {
+    private IRenderedComponent<PopularSearchesWidget> widget = default!;
+
     private List<string> Rows(string searchServerUrl)
     {
         Services.AddSingleton<IConfiguration>(new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string?> { ["SearchServer:Url"] = searchServerUrl }).Build());
-        var widget = Render<PopularSearchesWidget>();
+        widget = Render<PopularSearchesWidget>();
         widget.WaitForAssertion(() => Assert.NotEmpty(widget.FindAll(".search-item")));
         return widget.FindAll(".search-item").Select(r => string.Join(" ", r.QuerySelectorAll("span").Select(s => s.TextContent))).ToList();
     }
@@ -26,9 +28,10 @@ public class PopularSearchesTests : MarketplaceTest
     }
 
     [Fact]
-    public void FallsBackToFiveTermsWhenTheSearchServerIsUnreachable()
+    public void FallsBackToFiveTermsWithAMessageWhenTheSearchServerIsUnreachable()
     {
         Assert.Equal(new[] { "1. chocolate 0 searches", "2. headphones 0 searches", "3. handbag 0 searches",
             "4. gift box 0 searches", "5. organic 0 searches" }, Rows("http://127.0.0.1:1"));
+        Assert.Contains("Search analytics temporarily unavailable", widget.Markup);
     }
 }
