@@ -12,7 +12,10 @@ public partial class AdvancedAnalytics : ComponentBase
     [Inject] private NavigationManager Navigation { get; set; } = default!;
     [Inject] private IHttpClientFactory HttpClientFactory { get; set; } = default!;
 
-    private bool hasSilverOrGold = true;
+    /// <summary>
+    /// Opened from the tenant's subscription (its AdvancedAnalytics); shut with none or no answer.
+    /// </summary>
+    private bool hasSilverOrGold;
     private bool isLoading = true;
     private string selectedPeriod = "Last 30 Days";
     private AdvancedAnalyticsDto? analyticsData;
@@ -20,6 +23,16 @@ public partial class AdvancedAnalytics : ComponentBase
 
     protected override async Task OnInitializedAsync()
     {
+        try
+        {
+            var subscription = await SubscriptionManagement.LoadCurrentSubscription(HttpClientFactory);
+            hasSilverOrGold = subscription?.AdvancedAnalytics ?? false;
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "Error loading subscription");
+        }
+
         // The upgrade prompt shows only when this is false, so nothing is loaded for lower tiers.
         if (hasSilverOrGold)
         {

@@ -15,9 +15,9 @@ public partial class CompetitorAnalysis : ComponentBase
     [Inject] private IHttpClientFactory HttpClientFactory { get; set; } = default!;
 
     /// <summary>
-    /// Starts true, so the gold gate currently always passes.
+    /// Opened from the tenant's subscription (its CompetitorInsights); shut with none or no answer.
     /// </summary>
-    private bool hasGoldSubscription = true;
+    private bool hasGoldSubscription;
     private bool isLoading = true;
 
     private CompetitorAnalysisDto? competitorData;
@@ -28,6 +28,16 @@ public partial class CompetitorAnalysis : ComponentBase
     /// </summary>
     protected override async Task OnInitializedAsync()
     {
+        try
+        {
+            var subscription = await SubscriptionManagement.LoadCurrentSubscription(HttpClientFactory);
+            hasGoldSubscription = subscription?.CompetitorInsights ?? false;
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "Error loading subscription");
+        }
+
         if (!hasGoldSubscription)
             return;
 

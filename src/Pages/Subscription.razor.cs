@@ -42,6 +42,19 @@ public class SubscriptionManagement : ComponentBase
     /// </summary>
     private bool showPlans = false;
 
+    /// <summary>
+    /// The tenant the billing service keys the subscription and its invoices by.
+    /// </summary>
+    internal const string TenantId = "current-tenant-id";
+
+    /// <summary>
+    /// The tenant's subscription from the billing service; JSON null, for a tenant with none,
+    /// gives null. The plan-gated pages read their gates from it too.
+    /// </summary>
+    internal static Task<SubscriptionDto?> LoadCurrentSubscription(IHttpClientFactory httpClientFactory) =>
+        httpClientFactory.CreateClient("CommerceServer").GetFromJsonAsync<SubscriptionDto>(
+            $"/api/marketplace/subscription?tenantId={TenantId}");
+
     public class SubscriptionDto
     {
         public Guid Id { get; set; }
@@ -680,79 +693,10 @@ public class SubscriptionManagement : ComponentBase
         isLoading = true;
         try
         {
-            // This identifier is used only to fill TenantId on the sample subscription.
-            var tenantId = "current-tenant-id";
-
-            // Mock available plans
-            availablePlans =
-            [
-                new SubscriptionPlanDto 
-                { 
-                    // New Guids are generated on every load, so plan Ids are not stable between
-                    // reloads. Compare plans by Tier, as the render code does, not by Id.
-                    Id = Guid.NewGuid(), 
-                    Name = "Bronze", 
-                    Tier = "bronze", 
-                    Description = "Perfect for small businesses",
-                    MonthlyPrice = 9.99m,
-                    AnnualPrice = 99m,
-                    MaxProducts = 100,
-                    MaxFeaturedListings = 0,
-                    CpcDiscountPercent = 0,
-                    AdvancedAnalytics = false,
-                    CompetitorInsights = false,
-                    PrioritySupport = false
-                },
-                new SubscriptionPlanDto 
-                { 
-                    Id = Guid.NewGuid(), 
-                    Name = "Silver", 
-                    Tier = "silver", 
-                    Description = "For growing businesses",
-                    MonthlyPrice = 29.99m,
-                    AnnualPrice = 299m,
-                    MaxProducts = 1000,
-                    MaxFeaturedListings = 5,
-                    CpcDiscountPercent = 10,
-                    AdvancedAnalytics = true,
-                    CompetitorInsights = false,
-                    PrioritySupport = false
-                },
-                new SubscriptionPlanDto 
-                { 
-                    Id = Guid.NewGuid(), 
-                    Name = "Gold", 
-                    Tier = "gold", 
-                    Description = "For established businesses",
-                    MonthlyPrice = 99.99m,
-                    AnnualPrice = 999m,
-                    MaxProducts = int.MaxValue,
-                    MaxFeaturedListings = int.MaxValue,
-                    CpcDiscountPercent = 20,
-                    AdvancedAnalytics = true,
-                    CompetitorInsights = true,
-                    PrioritySupport = true
-                }
-            ];
-
-            // Mock current subscription
-            currentSubscription = new SubscriptionDto
-            {
-                Id = Guid.NewGuid(),
-                TenantId = tenantId,
-                PlanName = "Silver",
-                PlanTier = "silver",
-                Status = "active",
-                BillingCycle = "monthly",
-                CurrentPrice = 29.99m,
-                NextBillingDate = DateTime.UtcNow.AddMonths(1),
-                AutoRenew = true,
-                MaxProducts = 1000,
-                MaxFeaturedListings = 5,
-                CpcDiscountPercent = 10,
-                AdvancedAnalytics = true,
-                CompetitorInsights = false
-            };
+            var httpClient = HttpClientFactory.CreateClient("CommerceServer");
+            availablePlans = await httpClient.GetFromJsonAsync<List<SubscriptionPlanDto>>(
+                "/api/marketplace/subscription/plans") ?? [];
+            currentSubscription = await LoadCurrentSubscription(HttpClientFactory);
         }
         catch (Exception ex)
         {
@@ -788,6 +732,14 @@ public class SubscriptionManagement : ComponentBase
         {
             try
             {
+                // A refused answer (the billing service takes no payment) throws here and ends in
+                // the failure notice below.
+                var httpClient = HttpClientFactory.CreateClient("CommerceServer");
+                var response = await httpClient.PostAsJsonAsync(
+                    $"/api/marketplace/subscription/subscribe?tenantId={TenantId}",
+                    new { PlanId = plan.Id, BillingCycle = cycle });
+                response.EnsureSuccessStatusCode();
+
                 NotificationService.Notify(new NotificationMessage
                 {
                     Severity = NotificationSeverity.Success,
@@ -843,6 +795,12 @@ public class SubscriptionManagement : ComponentBase
         {
             try
             {
+                var httpClient = HttpClientFactory.CreateClient("CommerceServer");
+                var response = await httpClient.PostAsJsonAsync(
+                    $"/api/marketplace/subscription/change?tenantId={TenantId}",
+                    new { PlanId = plan.Id });
+                response.EnsureSuccessStatusCode();
+
                 NotificationService.Notify(new NotificationMessage
                 {
                     Severity = NotificationSeverity.Success,
@@ -889,6 +847,12 @@ public class SubscriptionManagement : ComponentBase
         {
             try
             {
+                var httpClient = HttpClientFactory.CreateClient("CommerceServer");
+                var response = await httpClient.PostAsJsonAsync(
+                    $"/api/marketplace/subscription/cancel?tenantId={TenantId}",
+                    new { Reason = reason });
+                response.EnsureSuccessStatusCode();
+
                 NotificationService.Notify(new NotificationMessage
                 {
                     Severity = NotificationSeverity.Info,

@@ -315,7 +315,7 @@ app.MapGet("/api/marketplace/invoices/{id:guid}/pdf", (Guid id) =>
     lock (store) invoice = store.Invoices.FirstOrDefault(i => i.Id == id);
     if (invoice == null) return Results.NotFound();
     return Results.File(Pdf($"Invoice {invoice.InvoiceNumber}", $"Period {invoice.PeriodStart:yyyy-MM-dd} to {invoice.PeriodEnd:yyyy-MM-dd}",
-        $"Amount GBP {invoice.Amount:N2} ({invoice.Status})"), "application/pdf", $"{invoice.InvoiceNumber}.pdf");
+        $"Amount GBP {invoice.Amount:N2} ({invoice.Status})"), "application/pdf");
 });
 
 // Auth server: marketplace vetting. Approval is the marketplace team's; nothing here approves.

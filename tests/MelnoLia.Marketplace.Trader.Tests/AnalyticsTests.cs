@@ -17,7 +17,7 @@ public class AnalyticsTests : MarketplaceTest
         page.WaitForAssertion(() => Assert.NotEmpty(DailyRows(page)));
         var month = DailyRows(page);
 
-        page.FindAll(".rz-dropdown-item").First(i => i.TextContent == "Last 7 Days").Click();
+        Act(page, () => page.FindAll(".rz-dropdown-item").First(i => i.TextContent == "Last 7 Days").Click());
         page.WaitForAssertion(() => Assert.True(DailyRows(page).Count < month.Count));
 
         var week = DailyRows(page);

@@ -16,7 +16,7 @@ public class CampaignsTests : MarketplaceTest
     }
 
     private static void Create(IRenderedComponent<Campaigns> page) =>
-        page.FindAll("button").First(b => b.TextContent.Contains("Create Campaign")).Click();
+        Act(page, () => page.FindAll("button").First(b => b.TextContent.Contains("Create Campaign")).Click());
 
     [Fact]
     public void ACreatedCampaignIsListed()

@@ -20,7 +20,7 @@ public class DashboardTests : MarketplaceTest
         Assert.Equal("Milk Chocolate Truffles", page.Find(".rz-data-row td span").TextContent);
 
         await Servers.CreateClient().PostAsync("/api/marketplace/listings/22222222-0000-0000-0000-000000000001/unpublish", null);
-        page.Find("button[title=Refresh]").Click();
+        Act(page, () => page.Find("button[title=Refresh]").Click());
 
         page.WaitForAssertion(() => Assert.Contains("Active (Published):2", page.FindAll(".metric-row").Select(r => r.TextContent.Trim())));
     }
@@ -31,9 +31,9 @@ public class DashboardTests : MarketplaceTest
         var page = Render<MarketplaceDashboard>();
         page.WaitForAssertion(() => Assert.Contains("Quick Actions", page.Markup));
 
-        page.FindAll("button").First(b => b.TextContent.Contains("Keyword Research")).Click();
+        Act(page, () => page.FindAll("button").First(b => b.TextContent.Contains("Keyword Research")).Click());
         Assert.Equal("/marketplace/advertising/keywords/research", NavigatedPage());
-        page.FindAll("button").First(b => b.TextContent.Contains("Ad Campaigns")).Click();
+        Act(page, () => page.FindAll("button").First(b => b.TextContent.Contains("Ad Campaigns")).Click());
         Assert.Equal("/marketplace/trader/campaigns", NavigatedPage());
     }
 

@@ -8,8 +8,8 @@ public class KeywordResearchTests : MarketplaceTest
     {
         var page = Render<KeywordResearch>();
         page.WaitForAssertion(() => Assert.Contains("Trending Keywords", page.Markup));
-        page.Find("input.rz-textbox").Change(seed);
-        page.FindAll("button").First(b => b.TextContent.Contains("Research")).Click();
+        Act(page, () => page.Find("input.rz-textbox").Change(seed));
+        Act(page, () => page.FindAll("button").First(b => b.TextContent.Contains("Research")).Click());
         return page;
     }
 
@@ -44,9 +44,9 @@ public class KeywordResearchTests : MarketplaceTest
     public void AddToCampaignOpensTheCampaignFormFilledWithTheKeywordAndBid()
     {
         var page = Research("cocoa");
-        page.WaitForAssertion(() => Assert.Contains("cocoa mug", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("Keyword Opportunities", page.Markup));
 
-        page.FindAll(".rz-data-row").First(r => r.TextContent.Contains("cocoa mug")).QuerySelector("button")!.Click();
+        Act(page, () => page.FindAll(".rz-data-row").First(r => r.TextContent.Contains("cocoa mug")).QuerySelector("button")!.Click());
 
         Assert.Equal("/marketplace/trader/campaigns/create", NavigatedPage());
         var form = Render<Campaigns>();

@@ -20,7 +20,7 @@ public class ListingsTests : MarketplaceTest
 
     private string Status(string product) => Row(product).QuerySelector(".rz-badge")!.TextContent;
 
-    private void ClickButton(string text) => page.FindAll("button").First(b => b.TextContent.Contains(text)).Click();
+    private void ClickButton(string text) => Act(page, () => page.FindAll("button").First(b => b.TextContent.Contains(text)).Click());
 
     [Fact]
     public void TheGridShowsTheSeedListings()
@@ -45,8 +45,8 @@ public class ListingsTests : MarketplaceTest
         {
             // A click on a row's checkbox reaches the row too, as it does in the browser.
             IElement DialogRow() => page.FindAll(".rz-dialog .rz-data-row").First(r => r.TextContent.Contains(product));
-            DialogRow().QuerySelector(".rz-chkbox")!.Click();
-            DialogRow().Click();
+            Act(page, () => DialogRow().QuerySelector(".rz-chkbox")!.Click());
+            Act(page, () => DialogRow().Click());
         }
         page.WaitForAssertion(() => Assert.Contains("2 of 2 products selected", page.Markup));
         ClickButton("Publish Selected");
@@ -65,15 +65,15 @@ public class ListingsTests : MarketplaceTest
     {
         Open();
 
-        Row("Premium Dark Chocolate").QuerySelector("button[title='Unpublish from Marketplace']")!.Click();
+        Act(page, () => Row("Premium Dark Chocolate").QuerySelector("button[title='Unpublish from Marketplace']")!.Click());
         page.WaitForAssertion(() => Assert.Contains("Remove \"Premium Dark Chocolate\"", page.Markup));
         ClickButton("Unpublish");
         page.WaitForAssertion(() => Assert.Equal("Unpublished", Status("Premium Dark Chocolate")));
 
-        Row("Hazelnut Praline Bar").QuerySelector("button[title='Publish to Marketplace']")!.Click();
+        Act(page, () => Row("Hazelnut Praline Bar").QuerySelector("button[title='Publish to Marketplace']")!.Click());
         page.WaitForAssertion(() => Assert.Equal("Syncing...", Status("Hazelnut Praline Bar")));
 
-        Row("Chocolate Gift Box").QuerySelector("button[title='Retry Sync']")!.Click();
+        Act(page, () => Row("Chocolate Gift Box").QuerySelector("button[title='Retry Sync']")!.Click());
         page.WaitForAssertion(() => Assert.Equal("Syncing...", Status("Chocolate Gift Box")));
     }
 }

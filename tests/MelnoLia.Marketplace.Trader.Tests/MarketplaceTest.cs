@@ -21,6 +21,11 @@ public abstract class MarketplaceTest : BunitContext
 
     protected readonly WebApplicationFactory<Program> Servers = new();
 
+    /// <summary>
+    /// Hosts start one at a time: a host built while another is being built can be taken for it.
+    /// </summary>
+    protected static readonly object StartLock = new();
+
     protected MarketplaceTest()
     {
         DefaultWaitTimeout = TimeSpan.FromSeconds(10);
@@ -29,6 +34,7 @@ public abstract class MarketplaceTest : BunitContext
         // The browser measures each chart; here every chart gets a fixed size.
         JSInterop.Setup<Radzen.Blazor.Rendering.Rect>("Radzen.createChart", _ => true)
             .SetResult(new Radzen.Blazor.Rendering.Rect { Width = 800, Height = 400 });
+        lock (StartLock) Servers.StartServer();
         Services.AddRadzenComponents();
         foreach (var name in new[] { "CommerceServer", "AuthServer" })
         {
@@ -52,6 +58,11 @@ public abstract class MarketplaceTest : BunitContext
         builder.OpenComponent<TPage>(1);
         builder.CloseComponent();
     });
+
+    /// <summary>
+    /// Finds and acts in one dispatch, so no render comes between and the handler found is current.
+    /// </summary>
+    protected static void Act<T>(IRenderedComponent<T> cut, Action action) where T : IComponent => cut.InvokeAsync(action).Wait();
 
     /// <summary>
     /// The path of the page the last navigation went to, checked against the module's page routes.

@@ -8,7 +8,7 @@ public class ParticipationTests : MarketplaceTest
     private static void Apply(IRenderedComponent<MarketplaceParticipation> page)
     {
         page.WaitForAssertion(() => Assert.Contains("Join the Global Marketplace", page.Markup));
-        page.FindAll("button").First(b => b.TextContent.Contains("Apply for Marketplace Participation")).Click();
+        Act(page, () => page.FindAll("button").First(b => b.TextContent.Contains("Apply for Marketplace Participation")).Click());
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using MelnoLia.Marketplace.Trader.Widgets;
+using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -20,11 +21,12 @@ public class PopularSearchesTests : MarketplaceTest
     [Fact]
     public void ShowsTheMostSearchedQueriesFromTheSearchLog()
     {
-        Servers.UseKestrel(0);
-        Servers.StartServer();
+        using var searchServer = new WebApplicationFactory<Program>();
+        searchServer.UseKestrel(0);
+        lock (StartLock) searchServer.StartServer();
 
         Assert.Equal(new[] { "1. chocolate 4 searches", "2. dark chocolate 3 searches", "3. gift box 2 searches",
-            "4. truffles 2 searches", "5. handbag 1 searches" }, Rows(Servers.ClientOptions.BaseAddress.ToString()));
+            "4. truffles 2 searches", "5. handbag 1 searches" }, Rows(searchServer.ClientOptions.BaseAddress.ToString()));
     }
 
     [Fact]
