@@ -43,33 +43,17 @@ public partial class AdvancedAnalytics : ComponentBase
     private async Task LoadAnalytics()
     {
         // Set before the work so the spinner shows while loading; the finally block always clears
-        // it, even if building the data throws.
+        // it, even if the request fails.
         isLoading = true;
 
         try
         {
-            // The figures are fixed sample values, so selectedPeriod has no effect on the result
-            // and every reload yields the same numbers.
-            analyticsData = new AdvancedAnalyticsDto
-            {
-                Searches = 5430,
-                ProductViews = 4615,
-                Clicks = 3258,
-                Purchases = 1629,
-                TrafficSources = new List<TrafficSourceDto>
-                {
-                    new() { Source = "Organic Search", Count = 2456 },
-                    new() { Source = "Direct", Count = 1234 },
-                    new() { Source = "Referral", Count = 987 },
-                    new() { Source = "Social", Count = 753 }
-                },
-                TopSearchTerms = new List<SearchTermPerformance>
-                {
-                    new() { Term = "chocolate", Impressions = 1245, ConversionRate = 0.32m },
-                    new() { Term = "dark chocolate", Impressions = 876, ConversionRate = 0.28m },
-                    new() { Term = "gift box", Impressions = 543, ConversionRate = 0.41m }
-                }
-            };
+            var httpClient = HttpClientFactory.CreateClient("CommerceServer");
+            // The period labels contain spaces, so they are escaped before going into the query
+            // string.
+            var periodParam = Uri.EscapeDataString(selectedPeriod);
+            analyticsData = await httpClient.GetFromJsonAsync<AdvancedAnalyticsDto>(
+                $"/api/marketplace/analytics/advanced?period={periodParam}");
         }
         catch (Exception ex)
         {

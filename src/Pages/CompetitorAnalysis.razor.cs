@@ -53,89 +53,10 @@ public partial class CompetitorAnalysis : ComponentBase
         isLoading = true;
         try
         {
-            // Placeholder data
-            competitorData = new CompetitorAnalysisDto
-            {
-                YourAvgPrice = 8.49m,
-                MarketAvgPrice = 9.99m,
-                YourQualityScore = 72.5m,
-                MarketAvgQuality = 65.0m,
-                YourRank = 3,
-                TotalCompetitors = 12,
-                YourSalesVolume = 234,
-                MarketAvgSales = 180,
-                Competitors = new List<CompetitorDto>
-                {
-                    new CompetitorDto
-                    {
-                        StoreName = "Premium Chocolates",
-                        ProductCount = 45,
-                        AvgPrice = 12.99m,
-                        AvgQualityScore = 78.5m,
-                        TotalSales = 456
-                    },
-                    new CompetitorDto
-                    {
-                        StoreName = "Chocolate Heaven",
-                        ProductCount = 32,
-                        AvgPrice = 7.99m,
-                        AvgQualityScore = 68.2m,
-                        TotalSales = 321
-                    },
-                    new CompetitorDto
-                    {
-                        StoreName = "Cacao Dreams",
-                        ProductCount = 28,
-                        AvgPrice = 10.49m,
-                        AvgQualityScore = 71.3m,
-                        TotalSales = 198
-                    },
-                    new CompetitorDto
-                    {
-                        StoreName = "Sweet Delights",
-                        ProductCount = 54,
-                        AvgPrice = 6.99m,
-                        AvgQualityScore = 62.1m,
-                        TotalSales = 145
-                    }
-                },
-                PricePositioning = new List<PricePositionDto>
-                {
-                    new PricePositionDto
-                    {
-                        // PricePositioning carries your own row beside the competitors, whereas
-                        // Competitors holds rivals only; both lists must use the same StoreName
-                        // values for the chart categories to line up.
-                        StoreName = "You",
-                        AvgPrice = 8.49m,
-                        QualityScore = 72.5m
-                    },
-                    new PricePositionDto
-                    {
-                        StoreName = "Premium Chocolates",
-                        AvgPrice = 12.99m,
-                        QualityScore = 78.5m
-                    },
-                    new PricePositionDto
-                    {
-                        StoreName = "Chocolate Heaven",
-                        AvgPrice = 7.99m,
-                        QualityScore = 68.2m
-                    },
-                    new PricePositionDto
-                    {
-                        StoreName = "Cacao Dreams",
-                        AvgPrice = 10.49m,
-                        QualityScore = 71.3m
-                    },
-                    new PricePositionDto
-                    {
-                        StoreName = "Sweet Delights",
-                        AvgPrice = 6.99m,
-                        QualityScore = 62.1m
-                    }
-                }
-            };
+            // The commerce server compares your listings with the other stores in your
+            // categories; PricePositioning carries your own row first, beside the competitors.
+            var httpClient = HttpClientFactory.CreateClient("CommerceServer");
+            competitorData = await httpClient.GetFromJsonAsync<CompetitorAnalysisDto>("/api/marketplace/competitors");
         }
         catch (Exception ex)
         {

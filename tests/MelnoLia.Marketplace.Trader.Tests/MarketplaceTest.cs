@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Net.Http.Json;
 using Bunit;
 using Bunit.Rendering;
 using MarketplaceServers;
@@ -58,6 +59,18 @@ public abstract class MarketplaceTest : BunitContext
         builder.OpenComponent<TPage>(1);
         builder.CloseComponent();
     });
+
+    /// <summary>
+    /// Marks the tenant paid (a test's own call: the billing stand-in has no route for it) and
+    /// subscribes it to the plan through the billing stand-in.
+    /// </summary>
+    protected void Subscribe(string plan)
+    {
+        Store.MarkPaid(Tenant);
+        var planId = Store.Plans.Single(p => p.Name == plan).Id;
+        Servers.CreateClient().PostAsJsonAsync($"/api/marketplace/subscription/subscribe?tenantId={Tenant}",
+            new { PlanId = planId, BillingCycle = "monthly" }).Result.EnsureSuccessStatusCode();
+    }
 
     /// <summary>
     /// Finds and acts in one dispatch, so no render comes between and the handler found is current.
