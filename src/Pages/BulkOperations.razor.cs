@@ -30,10 +30,10 @@ public partial class BulkOperations : ComponentBase
     private List<ProductBulkDto> products = new();
     private List<string> categories = new() { "Food & Drink", "Electronics", "Fashion", "Home & Garden" };
     /// <summary>
-    /// Bound to the category dropdown but not read by any filtering here, so the grid always lists
-    /// every product.
+    /// Bound to the category dropdown; the grid shows only this category's products, or every
+    /// product when it is cleared.
     /// </summary>
-    private string selectedCategory;
+    private string? selectedCategory;
     private bool selectAll;
     /// <summary>
     /// Must be "percentage" or "fixed", the values of the radio items; any other value shows the
@@ -50,6 +50,9 @@ public partial class BulkOperations : ComponentBase
     /// without extra state.
     /// </summary>
     private int selectedProductCount => products.Count(p => p.IsSelected);
+
+    private IEnumerable<ProductBulkDto> visibleProducts =>
+        string.IsNullOrEmpty(selectedCategory) ? products : products.Where(p => p.Category == selectedCategory);
 
     // ============================================================
     // INJECTED SERVICES
@@ -70,15 +73,24 @@ public partial class BulkOperations : ComponentBase
 
     private async Task LoadProducts()
     {
-        // Ids come from Guid.NewGuid, so they change on every load and cannot match stored
-        // records.
-        products = new List<ProductBulkDto>
+        // A reload clears every tick, so the header checkbox is cleared with them.
+        selectAll = false;
+        try
         {
-            new() { Id = Guid.NewGuid(), Name = "Premium Dark Chocolate", Category = "Food & Drink", Price = 3.99m, InMarketplace = true },
-            new() { Id = Guid.NewGuid(), Name = "Milk Chocolate Truffles", Category = "Food & Drink", Price = 12.99m, InMarketplace = true },
-            new() { Id = Guid.NewGuid(), Name = "White Chocolate Bar", Category = "Food & Drink", Price = 2.99m, InMarketplace = false }
-        };
-        await Task.CompletedTask;
+            var httpClient = HttpClientFactory.CreateClient("CommerceServer");
+            products = await httpClient.GetFromJsonAsync<List<ProductBulkDto>>("/api/marketplace/products") ?? new();
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "Error loading products");
+            NotificationService.Notify(new NotificationMessage
+            {
+                Severity = NotificationSeverity.Error,
+                Summary = "Failed to Load",
+                Detail = "Could not load products",
+                Duration = 4000
+            });
+        }
     }
 
     // ============================================================
@@ -87,19 +99,21 @@ public partial class BulkOperations : ComponentBase
 
     private void SelectAll()
     {
-        foreach (var p in products)
+        foreach (var p in visibleProducts)
             p.IsSelected = true;
+        selectAll = true;
     }
 
     private void DeselectAll()
     {
-        foreach (var p in products)
+        foreach (var p in visibleProducts)
             p.IsSelected = false;
+        selectAll = false;
     }
 
     /// <summary>
-    /// Fired by the header checkbox; selectAll itself is only set by the binding, so the Select All
-    /// and Deselect All buttons leave it out of step with the rows.
+    /// Fired by the header checkbox; SelectAll and DeselectAll keep selectAll in step with the rows,
+    /// whether the header box or the buttons are used.
     /// </summary>
     private void OnSelectAllChanged(bool value)
     {
@@ -111,11 +125,40 @@ public partial class BulkOperations : ComponentBase
     // BULK OPERATIONS
     // ============================================================
 
+    /// <summary>
+    /// Sends the selected products' ids (with any other fields of the request) to the commerce
+    /// server and reloads. A refused call shows an error notice and gives false.
+    /// </summary>
+    private async Task<bool> PostSelected(string path, Func<List<Guid>, object> request)
+    {
+        try
+        {
+            var httpClient = HttpClientFactory.CreateClient("CommerceServer");
+            var ids = products.Where(p => p.IsSelected).Select(p => p.Id).ToList();
+            var response = await httpClient.PostAsJsonAsync(path, request(ids));
+            response.EnsureSuccessStatusCode();
+            await LoadProducts();
+            return true;
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "Bulk operation {Path} failed", path);
+            NotificationService.Notify(new NotificationMessage
+            {
+                Severity = NotificationSeverity.Error,
+                Summary = "Bulk Operation Failed",
+                Detail = "The marketplace did not accept the change",
+                Duration = 4000
+            });
+            return false;
+        }
+    }
+
     private async Task BulkEnable()
     {
-        // The count is read before the notice is built; this method only reports it and changes no
-        // InMarketplace value or anything else.
+        // The count is read before the reload clears the ticks.
         var selectedCount = selectedProductCount;
+        if (!await PostSelected("/api/marketplace/listings/publish", ids => new { ProductIds = ids })) return;
 
         NotificationService.Notify(new NotificationMessage
         {
@@ -129,6 +172,7 @@ public partial class BulkOperations : ComponentBase
     private async Task BulkDisable()
     {
         var selectedCount = selectedProductCount;
+        if (!await PostSelected("/api/marketplace/listings/unpublish", ids => new { ProductIds = ids })) return;
 
         NotificationService.Notify(new NotificationMessage
         {
@@ -140,12 +184,13 @@ public partial class BulkOperations : ComponentBase
     }
 
     /// <summary>
-    /// Only the selected count is reported; adjustmentType and adjustmentValue are not read here,
-    /// so no Price changes.
+    /// A percentage multiplies each selected price by 1 + value/100; a fixed amount adds the value.
     /// </summary>
     private async Task ApplyPriceAdjustment()
     {
         var selectedCount = selectedProductCount;
+        if (!await PostSelected("/api/marketplace/products/prices",
+            ids => new { ProductIds = ids, AdjustmentType = adjustmentType, AdjustmentValue = adjustmentValue })) return;
 
         NotificationService.Notify(new NotificationMessage
         {
