@@ -261,7 +261,10 @@ app.MapPost("/api/marketplace/campaigns", (CampaignRequest request) =>
 app.MapGet("/api/marketplace/subscription/plans", () => store.Plans);
 app.MapGet("/api/marketplace/subscription", (string tenantId) =>
 {
-    lock (store) return Results.Json(store.Subscriptions.GetValueOrDefault(tenantId));
+    lock (store)
+    {
+        return store.Subscriptions.TryGetValue(tenantId, out var subscription) ? Results.Ok(subscription) : Results.Content("null", "application/json");
+    }
 });
 
 IResult Charge(string tenantId, Guid planId, string? billingCycle)
