@@ -8,7 +8,7 @@ namespace MelnoLia.Marketplace.Trader;
 
 /// <summary>
 /// Module entry point: the host reads the metadata below and calls InitializeAsync to collect the
-/// pages and widget this module contributes.
+/// pages and widgets this module contributes.
 /// </summary>
 public class MarketplaceTraderModule : IAppModule
 {

@@ -1,4 +1,3 @@
-using System.Net.Http.Json;
 using MelnoLia.Marketplace.Trader.Pages;
 using MelnoLia.Marketplace.Trader.Widgets;
 

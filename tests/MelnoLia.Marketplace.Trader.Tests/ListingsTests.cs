@@ -1,4 +1,3 @@
-using System.Net.Http.Json;
 using AngleSharp.Dom;
 using Bunit.Rendering;
 using MelnoLia.Marketplace.Trader.Pages;
