@@ -185,7 +185,7 @@ app.MapGet("/api/marketplace/analytics/advanced", (string? period) =>
     lock (store)
     {
         var days = Store.Days(period);
-        var searches = store.SearchLog.Where(s => days == null || s.DaysAgo < days).ToList();
+        var searches = store.SearchesWithin(days).ToList();
         var rows = store.ActivityWithin(days).ToList();
         return Results.Ok(new
         {
@@ -342,7 +342,7 @@ app.MapPost("/api/marketplacevetting/apply", (string tenantId) =>
 
 // Search server: the most searched queries in the search log.
 app.MapGet("/api/search/popular", (int? limit, int? days) =>
-    store.SearchLog.Where(s => days == null || s.DaysAgo < days).GroupBy(s => s.Query)
+    store.SearchesWithin(days).GroupBy(s => s.Query)
         .OrderByDescending(g => g.Count()).ThenBy(g => g.Key).Take(limit ?? 10)
         .Select(g => new { Query = g.Key, SearchCount = g.Count(), AvgResultCount = g.Average(s => s.ResultCount) }).ToList());
 

@@ -87,6 +87,9 @@ public class Store
     public IEnumerable<Activity> ActivityWithin(int? days) =>
         Activity.Where(a => days == null || a.DaysAgo < days);
 
+    public IEnumerable<SearchLogEntry> SearchesWithin(int? days) =>
+        SearchLog.Where(s => days == null || s.DaysAgo < days);
+
     public static int? Days(string? period) => period switch
     {
         "Last 7 Days" => 7,
