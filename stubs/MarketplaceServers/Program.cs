@@ -189,7 +189,7 @@ app.MapGet("/api/marketplace/analytics/advanced", (string? period) =>
         var rows = store.ActivityWithin(days).ToList();
         return Results.Ok(new
         {
-            Searches = searches.Count, ProductViews = rows.Sum(a => a.Views), Clicks = rows.Sum(a => a.Clicks), Purchases = rows.Sum(a => a.Sales),
+            Searches = rows.Sum(a => a.Searches), ProductViews = rows.Sum(a => a.Views), Clicks = rows.Sum(a => a.Clicks), Purchases = rows.Sum(a => a.Sales),
             TrafficSources = rows.GroupBy(a => a.Source).Select(g => new { Source = g.Key, Count = g.Sum(a => a.Views) }).ToList(),
             TopSearchTerms = searches.GroupBy(s => s.Query).OrderByDescending(g => g.Count()).Take(5).Select(g => new
             {

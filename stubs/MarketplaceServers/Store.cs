@@ -15,7 +15,7 @@ public record Listing(Guid Id, Guid Product, string Status, string? SyncError, d
     public string? SyncError { get; set; } = SyncError;
 }
 
-public record Activity(Guid Listing, int DaysAgo, string Source, int Views, int Clicks, int Sales, decimal Revenue);
+public record Activity(Guid Listing, int DaysAgo, string Source, int Searches, int Views, int Clicks, int Sales, decimal Revenue);
 
 public record OtherStore(string Store, string Category, int Products, decimal AveragePrice, decimal AverageQuality, int Sales);
 

@@ -36,10 +36,13 @@ public class CompetitorAndAdvancedTests : MarketplaceTest
         var page = Render<AdvancedAnalytics>();
         page.WaitForAssertion(() => Assert.Contains("Conversion Funnel", page.Markup));
         int Searches() => int.Parse(page.Find(".funnel-value").TextContent.Replace(",", ""));
+        void FunnelStaysWithinSearches() => Assert.All(page.FindAll(".funnel-percent"), p => Assert.InRange(double.Parse(p.TextContent.TrimEnd('%')), 0, 100));
 
         Act(page, () => page.FindAll(".rz-dropdown-item").First(i => i.TextContent == "Last 90 Days").Click());
-        page.WaitForAssertion(() => Assert.Equal(28, Searches()));
+        page.WaitForAssertion(() => Assert.Equal(5030, Searches()));
+        FunnelStaysWithinSearches();
         Act(page, () => page.FindAll(".rz-dropdown-item").First(i => i.TextContent == "Last 7 Days").Click());
-        page.WaitForAssertion(() => Assert.Equal(3, Searches()));
+        page.WaitForAssertion(() => Assert.Equal(1285, Searches()));
+        FunnelStaysWithinSearches();
     }
 }
