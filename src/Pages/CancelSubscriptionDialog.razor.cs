@@ -21,10 +21,11 @@ public class CancelSubscriptionDialog : ComponentBase
 
     private CancelForm cancelForm = new();
     /// <summary>
-    /// Fixed one month after the component is created, in UTC, and shown as "MMM dd, yyyy". Created
-    /// on Jan 31, it shows Feb 28 (or 29), because AddMonths clamps to the month's last day.
+    /// The subscription's next billing date, handed in by the page that opens the dialog, and shown
+    /// as "MMM dd, yyyy".
     /// </summary>
-    private DateTime nextBillingDate = DateTime.UtcNow.AddMonths(1);
+    [Parameter]
+    public DateTime NextBillingDate { get; set; }
 
     private List<string> reasons = new()
     {
@@ -135,7 +136,7 @@ public class CancelSubscriptionDialog : ComponentBase
                 form.AddComponentParameter(40, "ChildContent", (RenderFragment)(alert =>
                 {
                     alert.AddContent(41, "Your subscription will remain active until ");
-                    alert.AddContent(42, nextBillingDate.ToString("MMM dd, yyyy"));
+                    alert.AddContent(42, NextBillingDate.ToString("MMM dd, yyyy"));
                     alert.AddContent(43, ". You won't be charged again.");
                 }));
                 form.CloseComponent();

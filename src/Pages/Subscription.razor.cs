@@ -834,10 +834,10 @@ public class SubscriptionManagement : ComponentBase
     {
         if (currentSubscription == null) return;
 
-        // No parameters are passed; the dialog supplies the cancellation reason as its result.
+        // The dialog shows the next billing date and supplies the cancellation reason as its result.
         var result = await DialogService.OpenAsync<CancelSubscriptionDialog>(
             "Cancel Subscription",
-            new Dictionary<string, object>(),
+            new Dictionary<string, object> { { "NextBillingDate", currentSubscription.NextBillingDate } },
             new DialogOptions { Width = "500px" }
         );
 

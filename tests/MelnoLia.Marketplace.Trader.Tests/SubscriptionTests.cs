@@ -114,9 +114,11 @@ public class SubscriptionTests : MarketplaceTest
     public void CancellingNeedsAReasonThenTurnsAutoRenewOff()
     {
         OpenPaid("Bronze");
+        var nextBilling = Info().Split('|').Single(r => r.StartsWith("Next Billing Date:"))["Next Billing Date:".Length..];
 
         Click("Cancel Subscription");
         page.WaitForAssertion(() => Assert.Contains("Confirm Cancellation", page.Markup));
+        Assert.Contains($"remain active until {nextBilling}.", page.Find(".rz-dialog").TextContent);
         Click("Confirm Cancellation", ".rz-dialog");
         page.WaitForAssertion(() => Assert.Contains("Please select a reason", page.Markup));
         Assert.True(Store.Subscriptions[Tenant].AutoRenew);
