@@ -133,9 +133,7 @@ public partial class KeywordResearch
 	{
 		var recommendations = new List<string>();
 
-		// This comparison is exact and case-sensitive, unlike the lowercased matching used for
-		// scoring and badges, so "Low" is not counted here.
-		var lowCompHigh = keywords.Where(k => k.Competition == "low").Count();
+		var lowCompHigh = keywords.Where(k => k.Competition.ToLower() == "low").Count();
 		if (lowCompHigh > 0)
 		{
 			recommendations.Add($"Consider targeting {lowCompHigh} low-competition keywords for better ROI");

@@ -245,9 +245,14 @@ public partial class ListingManagement : ComponentBase
         }
         catch (Exception ex)
         {
-            // The exception is only logged and the user gets no notification. Non-success replies,
-            // by contrast, do show an error.
             Logger.LogError(ex, "Error unpublishing listing {ListingId}", listing.Id);
+            NotificationService.Notify(new NotificationMessage
+            {
+                Severity = NotificationSeverity.Error,
+                Summary = "Unpublish Failed",
+                Detail = "An error occurred while removing the listing from marketplace",
+                Duration = 4000
+            });
         }
     }
 

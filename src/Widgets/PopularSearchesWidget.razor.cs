@@ -14,7 +14,7 @@ namespace MelnoLia.Marketplace.Trader.Widgets;
 /// Card listing the most searched terms from the search server. It shows up to ten rows, and five
 /// fixed sample terms whenever the server fails or errors.
 /// </summary>
-public class PopularSearchesWidget : ComponentBase
+public class PopularSearchesWidget : ComponentBase, IDisposable
 {
     [Inject] private IConfiguration Configuration { get; set; } = default!;
     [Inject] private ILogger<PopularSearchesWidget> Logger { get; set; } = default!;
@@ -279,6 +279,11 @@ public class PopularSearchesWidget : ComponentBase
         new() { Query = "organic", Count = 0 }
     };
 }
+
+    public void Dispose()
+    {
+        _httpClient?.Dispose();
+    }
 
     /// <summary>
     /// Row shown by the widget, mapped from PopularSearchApiItem.
