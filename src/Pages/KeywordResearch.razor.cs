@@ -133,10 +133,10 @@ public partial class KeywordResearch
 	{
 		var recommendations = new List<string>();
 
-		var lowCompHigh = keywords.Where(k => k.Competition.ToLower() == "low").Count();
-		if (lowCompHigh > 0)
+		var lowCompetitionCount = keywords.Where(k => k.Competition.ToLower() == "low").Count();
+		if (lowCompetitionCount > 0)
 		{
-			recommendations.Add($"Consider targeting {lowCompHigh} low-competition keywords for better ROI");
+			recommendations.Add($"Consider targeting {lowCompetitionCount} low-competition keywords for better ROI");
 		}
 
 		var highOpportunity = keywords.Where(k => k.Opportunity >= 80).ToList();
