@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging;
 using Radzen;
 using Radzen.Blazor;
 using System.Net.Http.Json;
-using static MelnoLia.Marketplace.Trader.Pages.MarketplaceDashboard;
 
 namespace MelnoLia.Marketplace.Trader.Pages;
 
@@ -231,7 +230,7 @@ public class MarketplaceDashboard : ComponentBase
             {
                 listings.AddContent(0, Text(TextStyle.H6, "Top Performing Listings", "mb-3"));
                 listings.OpenComponent<RadzenDataGrid<TopListingDto>>(1);
-                listings.AddComponentParameter(2, "Data", (IEnumerable<TopListingDto>)data.TopListings);
+                listings.AddComponentParameter(2, "Data", data.TopListings);
                 listings.AddComponentParameter(3, "AllowPaging", false);
                 listings.AddAttribute(4, "Columns", (RenderFragment)BuildTopListingColumns);
                 listings.CloseComponent();
@@ -452,12 +451,10 @@ public class MarketplaceDashboard : ComponentBase
             // The request path is relative, so it resolves against the base address configured for
             // the "CommerceServer" named client.
             var httpClient = HttpClientFactory.CreateClient("CommerceServer");
-            var data = await httpClient.GetFromJsonAsync<MarketplaceDashboardDto>(
-                "/api/marketplace/dashboard");
-
             // GetFromJsonAsync returns null when the body is JSON null. Null here makes the page
             // show the empty state instead of the dashboard.
-            dashboardData = data;
+            dashboardData = await httpClient.GetFromJsonAsync<MarketplaceDashboardDto>(
+                "/api/marketplace/dashboard");
         }
         catch (Exception ex)
         {

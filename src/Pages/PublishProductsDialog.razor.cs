@@ -35,7 +35,7 @@ public class PublishProductsDialog : ComponentBase
             content.CloseComponent();
 
             content.OpenComponent<RadzenDataGrid<UnpublishedProductDto>>(8);
-            content.AddComponentParameter(9, "Data", (IEnumerable<UnpublishedProductDto>)Products);
+            content.AddComponentParameter(9, "Data", Products);
             content.AddComponentParameter(10, "AllowFiltering", true);
             content.AddComponentParameter(11, "AllowSorting", true);
             content.AddComponentParameter(12, "SelectionMode", DataGridSelectionMode.Multiple);

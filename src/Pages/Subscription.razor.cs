@@ -514,7 +514,7 @@ public class SubscriptionManagement : ComponentBase
                     card.AddComponentParameter(240, "ButtonStyle", ButtonStyle.Primary);
                     // The lambda captures the foreach variable. Since C# 5 that variable is fresh
                     // per iteration, so each button passes its own plan.
-                    card.AddComponentParameter(241, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(() => ChangePlan(plan))));
+                    card.AddComponentParameter(241, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => ChangePlan(plan)));
                     card.AddComponentParameter(242, "class", "w-100");
                     card.CloseComponent();
                 }
@@ -523,7 +523,7 @@ public class SubscriptionManagement : ComponentBase
                     card.OpenComponent<RadzenButton>(243);
                     card.AddComponentParameter(244, "Text", "Subscribe");
                     card.AddComponentParameter(245, "ButtonStyle", ButtonStyle.Success);
-                    card.AddComponentParameter(246, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(() => Subscribe(plan))));
+                    card.AddComponentParameter(246, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => Subscribe(plan)));
                     card.AddComponentParameter(247, "class", "w-100");
                     card.CloseComponent();
                 }
